@@ -1,6 +1,5 @@
 using System;
 using ArchitectureLayer.Services;
-using ParametersManager.FunctionalInterfaces;
 using DD.SysDev.Architecture;
 using Nano3SystemServices.Properties;
 using ParametersManager.Architecture;
@@ -9,19 +8,11 @@ using ParametersManager.Valorizations.Parameters;
 using ArchitectureLayer.Architecture;
 using DD.SysDev.System;
 using GUIDeviceLibrary.SafetyPopup;
-using DD.Core.Architecture;
 using ParametersManager;
 using System.Collections.Generic;
 using DD.ProtMgr.Architecture;
 using DD.FM.Architecture;
 using DD.FM;
-using DD.Kernel.Port.Log;
-using DD.Kernel.Port;
-using DD.SysDev.ArchitecturePort;
-using DD.UC.Architecture;
-using DD.UC.Port.UserFSM;
-using DD.UC.Port.UserFSM.Varieties.Individuals;
-using DD.UC.Port.UserFSM.Varieties;
 
 
 namespace Nano3SystemServices.Common

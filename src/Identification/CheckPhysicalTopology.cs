@@ -6,7 +6,6 @@ using System.Diagnostics;
 
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Architecture.Attributes;
-using ArchitectureLayer.Architecture.Factories;
 using ArchitectureLayer.Services;
 
 using DD.FM;
@@ -20,7 +19,6 @@ using Nano3DriveV1DeviceServices.Common;
 
 using ParametersManager;
 using ParametersManager.Architecture;
-using ParametersManager.Valorizations;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Configurations;
 

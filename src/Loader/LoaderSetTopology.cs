@@ -2,7 +2,6 @@ using System;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
 using ParametersManager.Architecture;
-using DD.Kernel.Architecture;
 using DD.SysDev.Architecture;
 using DD.SysDev.System;
 using ParametersManager.Valorizations.Attributes;

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 
 using ArchitectureLayer.Services;
 
-using GUILibraryInterfaces.Architecture.Events;
-using GUILibraryInterfaces.Common.Exceptions;
 using GUILibraryInterfaces.DialogBox;
 using Nano3SystemServices.Properties;
 
