@@ -116,13 +116,16 @@ namespace DD.FM.Architecture
 		private static Form NewForm(string title, string text)
 		{
 			Form form = new Form { Text = title, ClientSize = new Size(420, 150), StartPosition = FormStartPosition.CenterScreen };
-			form.Controls.Add(new Label { Text = text, Location = new Point(12, 12), Size = new Size(396, 90) });
+			if (text != null)
+			{
+				form.Controls.Add(new Label { Text = text, Location = new Point(12, 12), Size = new Size(396, 90) });
+			}
 			return form;
 		}
 
 		private static void AddButton(Form form, string text, Action onClick)
 		{
-			Button button = new Button { Text = text, Name = text, Location = new Point(12 + 100 * (form.Controls.Count - 1), 110) };
+			Button button = new Button { Text = text, Name = text, Location = new Point(12 + 100 * form.Controls.OfType<Button>().Count(), 110) };
 			button.Click += (sender, e) => { onClick?.Invoke(); form.Close(); };
 			form.Controls.Add(button);
 		}
