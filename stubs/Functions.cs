@@ -85,7 +85,7 @@ namespace DD.FM.Architecture
 
 		/// <summary>
 		/// Shows the dialog box of that class name, or, where no loaded assembly holds it, a prompt
-		/// with the message whose OK answers 0 and Cancel 1.
+		/// with the message whose OK answers 0 and Cancel, or closing it, 1.
 		/// </summary>
 		private object[] ShowComplexDialogBox(string dialogBoxName, string message, FormBorderStyle border)
 		{
@@ -105,6 +105,7 @@ namespace DD.FM.Architecture
 			else
 			{
 				form = NewForm(dialogBoxName, message);
+				result[0] = 1;
 				AddButton(form, "OK", () => result[0] = 0);
 				AddButton(form, "Cancel", () => result[0] = 1);
 			}

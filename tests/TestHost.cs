@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using DD.FM.Architecture;
+using ParametersManager.Valorizations.Attributes;
 using Stubs;
 using Xunit;
 
@@ -59,9 +60,9 @@ namespace Nano3SystemServices.Tests
 			return Host.Run(serviceId, arguments);
 		}
 
-		public string Attribute(string path)
+		public IAttribute Attribute(string path)
 		{
-			return new[] { Host.SystemModel, Host.ExtraDataModel, Host.DriveModel }.Select(m => m.GetAttribute(path)).First(a => a != null).AsString();
+			return new[] { Host.SystemModel, Host.ExtraDataModel, Host.DriveModel }.Select(m => m.GetAttribute(path)).First(a => a != null);
 		}
 
 		private void Answer(Form form)
