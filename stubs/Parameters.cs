@@ -261,11 +261,13 @@ namespace ParametersManager
 		public void DisableConsistency()
 		{
 			IsConsistencyEnabled = false;
+			System.Diagnostics.Trace.WriteLine("Consistency disabled");
 		}
 
 		public void EnableConsistency()
 		{
 			IsConsistencyEnabled = true;
+			System.Diagnostics.Trace.WriteLine("Consistency enabled");
 		}
 
 		internal ModelElement ElementAt(string path)

@@ -18,7 +18,8 @@ namespace DD.SysDev.System
 
 	public enum CompatibilityTestResult
 	{
-		Compatible
+		Compatible,
+		Incompatible
 	}
 
 	/// <summary>

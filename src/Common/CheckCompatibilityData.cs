@@ -1,6 +1,7 @@
 #region Using Directives
 
 using System.Collections;
+using System.Linq;
 
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
@@ -63,7 +64,7 @@ namespace Nano3SystemServices.Common
 		{
 			systemDevice = (SystemDeviceBrick)owner;
             topologyPM = systemDevice.ParametersManager;
-        
+			uInt16AttributeForConversion = new UInt16Attribute();
 		}
 
 		#endregion
@@ -79,9 +80,10 @@ namespace Nano3SystemServices.Common
 		/// </returns>
 		protected override object[] DoExecute(params object[] arguments)
 		{
-			// The result is always Compatible, whatever the arguments or topology data.
-			CompatibilityTestResult Result = CompatibilityTestResult.Compatible;
-		
+			ushort[] codData = GetUShortsFromHexaBuffer(topologyPM.GetAttribute(COD_PATH).AsString());
+			ushort[] topologyData = { GetUShortFromDataId("NCVfromLoader"), GetUShortFromDataId("VCALfromLoader"), GetUShortFromDataId("C1CT"), GetUShortFromDataId("PWVU"),
+				GetUShortFromDataId("PCN9"), GetUShortFromDataId("PCNA"), GetUShortFromDataId("PCNB"), GetUShortFromDataId("SPN"), GetUShortFromVGP(), GetUShortFromVFD() };
+			CompatibilityTestResult Result = codData.SequenceEqual(topologyData) ? CompatibilityTestResult.Compatible : CompatibilityTestResult.Incompatible;
 
 			return new object[] { Result };
 		}
