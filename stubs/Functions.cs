@@ -30,14 +30,10 @@ namespace DD.FM
 	{
 		public MsgConf(MsgIco icon, MsgStyle style, MsgBt button, string header)
 		{
-			Icon = icon;
-			Style = style;
 			Button = button;
 			Header = header;
 		}
 
-		public MsgIco Icon { get; }
-		public MsgStyle Style { get; }
 		public MsgBt Button { get; }
 		public string Header { get; }
 	}

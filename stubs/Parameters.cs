@@ -215,8 +215,6 @@ namespace ParametersManager
 		/// <summary>The files set into the models, by model path and key.</summary>
 		public Dictionary<string, byte[]> Files { get; } = new Dictionary<string, byte[]>();
 
-		public bool IsConsistencyEnabled { get; private set; } = true;
-
 		public IEnumerable<string> AttributePaths
 		{
 			get { return attributes.Keys; }
@@ -260,13 +258,11 @@ namespace ParametersManager
 
 		public void DisableConsistency()
 		{
-			IsConsistencyEnabled = false;
 			System.Diagnostics.Trace.WriteLine("Consistency disabled");
 		}
 
 		public void EnableConsistency()
 		{
-			IsConsistencyEnabled = true;
 			System.Diagnostics.Trace.WriteLine("Consistency enabled");
 		}
 

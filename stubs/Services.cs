@@ -80,10 +80,7 @@ namespace ArchitectureLayer.Architecture.Attributes
 	{
 		public DefaultServiceAttribute(bool isDefault)
 		{
-			IsDefault = isDefault;
 		}
-
-		public bool IsDefault { get; }
 	}
 }
 
