@@ -143,12 +143,6 @@ namespace ParametersManager.Valorizations.Attributes
 		{
 			return text.Length == 0 ? new List<string>() : text.Split(',').ToList();
 		}
-
-		protected override object ConvertValue(object newValue)
-		{
-			IEnumerable<string> values = newValue as IEnumerable<string>;
-			return values == null ? null : values.ToList();
-		}
 	}
 }
 
