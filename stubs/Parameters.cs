@@ -1,6 +1,6 @@
 // Stand-in for the host framework's parameters manager: models of typed attributes held by full path.
 using System;
-using System.Collections;
+using System.Diagnostics;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -46,7 +46,7 @@ namespace ParametersManager.Valorizations.Attributes
 
 		public bool ChangeFrom(object sender, object newValue)
 		{
-			object converted = newValue is string ? Parse((string)newValue) : ConvertValue(newValue);
+			object converted = Parse(Convert.ToString(newValue, CultureInfo.InvariantCulture));
 			if (converted != null)
 			{
 				value = converted;
@@ -61,12 +61,6 @@ namespace ParametersManager.Valorizations.Attributes
 
 		/// <summary>The value parsed from its text, or null when it does not parse.</summary>
 		protected abstract object Parse(string text);
-
-		/// <summary>The value converted from another value, or null when it does not convert.</summary>
-		protected virtual object ConvertValue(object newValue)
-		{
-			return Parse(Convert.ToString(newValue, CultureInfo.InvariantCulture));
-		}
 	}
 
 	public class StringAttribute : ValueAttribute
@@ -252,12 +246,12 @@ namespace ParametersManager
 
 		public void DisableConsistency()
 		{
-			System.Diagnostics.Trace.WriteLine("Consistency disabled");
+			Trace.WriteLine("Consistency disabled");
 		}
 
 		public void EnableConsistency()
 		{
-			System.Diagnostics.Trace.WriteLine("Consistency enabled");
+			Trace.WriteLine("Consistency enabled");
 		}
 
 		internal ModelElement ElementAt(string path)
@@ -301,7 +295,7 @@ namespace ParametersManager
 		public void SetFileContent(string key, string version, byte[] content)
 		{
 			brick.Files[path + "|" + key] = content;
-			System.Diagnostics.Trace.WriteLine("File " + key + " " + version + " set into " + path);
+			Trace.WriteLine("File " + key + " " + version + " set into " + path);
 		}
 	}
 }
