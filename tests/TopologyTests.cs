@@ -51,7 +51,7 @@ namespace Nano3SystemServices.Tests
 			{
 				Assert.Equal(new object[] { true, true }, host.Run("CheckPhysicalTopology"));
 				Assert.Contains("Drive read CheckPhysicalTopology @3300 x10", host.TraceText);
-				Assert.Equal("True", host.Attribute(MODE + "DowngradedCom|ATB#value").AsString());
+				Assert.Equal("False", host.Attribute(MODE + "DowngradedCom|ATB#value").AsString());
 				Assert.Empty(host.Host.Kernel.ServicesManager.Errors);
 			}
 		}
@@ -69,6 +69,7 @@ namespace Nano3SystemServices.Tests
 				Assert.Equal(new object[] { true, true }, host.Run("CheckPhysicalTopology"));
 				Assert.Equal(downgradedMode, host.Attribute(MODE + "DowngradedMode|ATB#value").AsString());
 				Assert.Equal(compatibilityMode, host.Attribute(MODE + "CompatibilityMode|ATB#value").AsString());
+				Assert.Equal(downgradedMode != "NONE", host.Attribute(MODE + "DowngradedCom|ATB#value").AsBoolean());
 			}
 		}
 

@@ -468,7 +468,7 @@ namespace Nano3SystemServices.Common
                              resultDisplayComplexDialogBox[0].ToString() == "0"))
                         {
                             // Writes the ADC parameter back to the drive, persists it with a CMI
-                            // write, and mirrors the value into the offline model.
+                            // write, and mirrors the value into the offline model once the write succeeded.
                             writeADCParameterOnline();
                         }
                     }
@@ -510,7 +510,7 @@ namespace Nano3SystemServices.Common
 
         /// <summary>
         /// Returns 0 when the read fails or returns nothing, which matches EnumADCValues.No, so a
-        /// failed read never counts as Continuous. The protocol lock is released only if no
+        /// failed read never counts as Continuous. The protocol lock is released even when an
         /// exception is thrown in between.
         /// </summary>
         private uint ReadADCParameterOnline()
@@ -525,20 +525,25 @@ namespace Nano3SystemServices.Common
             // is not a ushort makes this cast throw.
             ushort mbAddress = (ushort)(ADCParam.GetAttribute("mbAddress")).AsObject();
             systemDevice.protocolsManager.LockProtocol();
-
-            IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
-            object[] result = communicationPort.ExecuteCommunicationService("IocReadObject", (uint)mbAddress, (byte)0x01, (byte)0x02,
-                 (byte)0x01, (byte)0x00, writereq_local);
-            if (result != null && result.Length > 0)
+            try
             {
-                if ((bool)result[0])
+                IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
+                object[] result = communicationPort.ExecuteCommunicationService("IocReadObject", (uint)mbAddress, (byte)0x01, (byte)0x02,
+                     (byte)0x01, (byte)0x00, writereq_local);
+                if (result != null && result.Length > 0)
                 {
-                    // The payload is taken as big-endian: bytes {0x00, 0x02} give 2 (Continuous).
-                    var adcData = (byte[])result[1];
-                    adcValue = (uint)ConvertToInt(adcData);
+                    if ((bool)result[0])
+                    {
+                        // The payload is taken as big-endian: bytes {0x00, 0x02} give 2 (Continuous).
+                        var adcData = (byte[])result[1];
+                        adcValue = (uint)ConvertToInt(adcData);
+                    }
                 }
             }
-            systemDevice.protocolsManager.ReleaseProtocolLock();
+            finally
+            {
+                systemDevice.protocolsManager.ReleaseProtocolLock();
+            }
             return adcValue;
         }
 
@@ -568,19 +573,26 @@ namespace Nano3SystemServices.Common
             Array.Reverse(address);
             ushort mbAddress = (ushort)(ADCParam.GetAttribute("mbAddress")).AsObject();
             systemDevice.protocolsManager.LockProtocol();
-            IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
-            object[] result = communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, address,
-                (byte)0x01, (byte)0x00, writereq_local);
-            if (result != null && result.Length > 0)
+            try
             {
-                isParamWritten = (bool)result[0];                
+                IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
+                object[] result = communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, address,
+                    (byte)0x01, (byte)0x00, writereq_local);
+                if (result != null && result.Length > 0)
+                {
+                    isParamWritten = (bool)result[0];                
+                }
+                // Runs while the protocol lock is still held, and runs even if the ADC write failed.
+                SaveToEprom();
             }
-            // Runs while the protocol lock is still held, and runs even if the ADC write failed.
-            SaveToEprom();
-            systemDevice.protocolsManager.ReleaseProtocolLock();
-            // The model value is set to 1 whatever the device write returned, so the offline copy
-            // can differ from the drive after a failure.
-            WriteADCParamOffline(ADCParam, datalength);
+            finally
+            {
+                systemDevice.protocolsManager.ReleaseProtocolLock();
+            }
+            // The model value is set to 1 only when the device write succeeded, so the offline copy
+            // keeps matching the drive after a failure.
+            if (isParamWritten)
+                WriteADCParamOffline(ADCParam, datalength);
             return isParamWritten;
         }
 

@@ -172,8 +172,8 @@ namespace Nano3SystemServices.Identification
 		}
 
 		/// <summary>
-		/// Resets the three mode attributes to false, NONE and NUTRAL, then always sets
-		/// DowngradedCom to true and picks modes from entries 8 and 9. Always returns true.
+		/// Resets the three mode attributes to false, NONE and NUTRAL, then sets DowngradedCom
+		/// when a mode below is picked from entries 8 and 9. Always returns true.
 		/// </summary>
 		private bool TestDeviceVGP(ushort[] deviceCompatData, ushort[] driveCompatData)
 		{
@@ -191,7 +191,7 @@ namespace Nano3SystemServices.Identification
 			CompatibilityModeAttr = (IAttribute)PMPort.GetElement(COMPATIBILITYMODEPATH);
 			CompatibilityModeAttr.ChangeFromString(this, _NUTRAL_CMPT_MODE);
 
-			downgradedComAttr.ChangeFrom(this, true);
+			downgradedComAttr.ChangeFrom(this, deviceCompatData[8] != driveCompatData[8] || deviceCompatData[8] < driveCompatData[9]);
 
 			// Example: device[8]=5, drive[8]=3 gives DRIVE_LESS; if device[9]=4 also exceeds
 			// drive[8], compatibility becomes DEVICE_INCONSISTENT.
@@ -218,8 +218,7 @@ namespace Nano3SystemServices.Identification
 			else if (deviceCompatData[8] < driveCompatData[8] && deviceCompatData[8] >= driveCompatData[9])
 			{
 				// Reached for drive[9] <= device[8] < drive[8]. When device[8] equals drive[8] and
-				// is at least drive[9], the modes stay NONE and NUTRAL while DowngradedCom remains
-				// true.
+				// is at least drive[9], the modes stay NONE and NUTRAL and DowngradedCom false.
 				DowngradedModeAttr.ChangeFromString(this, _DRIVE_SUP_MODE);
 				CompatibilityModeAttr.ChangeFromString(this, _DRIVE_SUPR_CMPT_MODE);
 			}

@@ -17,10 +17,9 @@ namespace Nano3SystemServices.Upload
 
         private const string UPLOAD_SYSTEM_SERVICE_ID = "UploadSystem";
 
-        private string serviceId;
+        private string serviceId = UPLOAD_DRIVE_SERVICE_ID;
         /// <summary>
-        /// serviceId stays null until BeforeRun sees a non-null isStandardModeAttr; with a null id,
-        /// SynchronousServiceExists decides whether anything runs.
+        /// serviceId stays the full upload service until BeforeRun sees a non-null isStandardModeAttr.
         /// </summary>
         public UploadProduct(SystemDeviceBrick serviceOwner) : base(UPLOAD_SYSTEM_SERVICE_ID, serviceOwner, UPLOAD_DRIVE_SERVICE_ID)
         {
