@@ -73,19 +73,25 @@ namespace Nano3SystemServices.Loader
 			}
 				IModel deviceConfigurationModel = device.ParametersManager.GetModel("DeviceParameters");
 				IPs3ParametersManagerPort deviceParametersManager = ((DeviceBrick)device).ParametersManager as IPs3ParametersManagerPort;
-				// Consistency is turned off before the first file is written and back on only
-				// after the last.
+				// Consistency is turned off before the first file is written and back on after
+				// the last, or after a file that fails.
 				deviceParametersManager.DisableConsistency();
-                foreach (LoaderConfigWrapper deviceConfiguration in firmwareStructure.Configuration)
+				try
 				{
-					foreach (KeyValuePair<string, string> configFile in deviceConfiguration.ConfigFiles)
+					foreach (LoaderConfigWrapper deviceConfiguration in firmwareStructure.Configuration)
 					{
-						// Each file's hex text is converted to bytes and stored under its key with
-						// version "V1".
-						deviceConfigurationModel.SetFileContent(configFile.Key, "V1", HexaTool.HexaStringToByteArray(configFile.Value));
+						foreach (KeyValuePair<string, string> configFile in deviceConfiguration.ConfigFiles)
+						{
+							// Each file's hex text is converted to bytes and stored under its key with
+							// version "V1".
+							deviceConfigurationModel.SetFileContent(configFile.Key, "V1", HexaTool.HexaStringToByteArray(configFile.Value));
+						}
 					}
 				}
-				deviceParametersManager.EnableConsistency();
+				finally
+				{
+					deviceParametersManager.EnableConsistency();
+				}
 			
 
 			// Always reports true; failures surface only as exceptions.

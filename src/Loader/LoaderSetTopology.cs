@@ -92,24 +92,29 @@ namespace Nano3SystemServices.Loader
                 var currentUCAttribute = systemDevice.ExtraDataParametersManager.GetElement(currentUCAttrFullName) as IAttribute;
                 string lastUC = currentUCAttribute.AsString();
                 // CurrentUC is switched to "LoaderAction" during the writes and restored
-                // afterwards. An exception in between leaves it switched.
+                // afterwards, also when an exception comes in between.
                 currentUCAttribute.ChangeFromString(this, "LoaderAction");
-                //Convert the Compatibility data
-                var compatData = HexaTool.HexaStringToByteArray(p_DeviceStructure.CompatibilityData);
-                // Needs at least 20 bytes of compatibility data, or parseCompatData throws
-                // IndexOutOfRangeException.
-                var ushortData = parseCompatData(compatData);
-                for (int i = 0; i < 2; ++i)
+                try
                 {
-                    IAttribute compatAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[i]);
-                    compatAttribute.ChangeFromString(this, ushortData[i].ToString());
+                    //Convert the Compatibility data
+                    var compatData = HexaTool.HexaStringToByteArray(p_DeviceStructure.CompatibilityData);
+                    // Needs at least 20 bytes of compatibility data, or parseCompatData throws
+                    // IndexOutOfRangeException.
+                    var ushortData = parseCompatData(compatData);
+                    for (int i = 0; i < 2; ++i)
+                    {
+                        IAttribute compatAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[i]);
+                        compatAttribute.ChangeFromString(this, ushortData[i].ToString());
+                    }
+                    
+                    IAttribute widthAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[8]);
+                    widthAttribute.ChangeFromString(this, ushortData[8].ToString());
+                    var width = widthAttribute.AsString();
                 }
-                
-                IAttribute widthAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[8]);
-                widthAttribute.ChangeFromString(this, ushortData[8].ToString());
-                var width = widthAttribute.AsString();
-
-                currentUCAttribute.ChangeFromString(this, lastUC);
+                finally
+                {
+                    currentUCAttribute.ChangeFromString(this, lastUC);
+                }
             }
             return new object[] { true };
         }
