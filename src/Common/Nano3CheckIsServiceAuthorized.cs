@@ -468,7 +468,8 @@ namespace Nano3SystemServices.Common
                              resultDisplayComplexDialogBox[0].ToString() == "0"))
                         {
                             // Writes the ADC parameter back to the drive, persists it with a CMI
-                            // write, and mirrors the value into the offline model once the write succeeded.
+                            // write, and mirrors the value into the offline model once the write
+                            // succeeded.
                             writeADCParameterOnline();
                         }
                     }
