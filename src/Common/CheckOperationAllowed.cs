@@ -9,7 +9,6 @@ using DD.SysDev.System;
 using DD.ProtMgr.Architecture;
 using Nano3SystemServices.Common.DriveInFaultDialogBox;
 using DD.FM.Architecture;
-using Nano3SystemServices;
 
 #endregion
 

@@ -419,9 +419,9 @@ namespace Nano3SystemServices.Common
                     else if (adcValue != (uint)EnumADCValues.Continuous && !tctValueAtt.AsString().Equals("TRN") &&
                              !isCommandInactiveSafetyDoalogShownAtt.AsBoolean())
                     {
-                        if (!(bool)localModeForced.AsBoolean())
+                        if (!localModeForced.AsBoolean())
                         {
-                            if ((bool)isControlPanelActive.AsBoolean())
+                            if (isControlPanelActive.AsBoolean())
                             {
                                 resultDisplayComplexDialogBox =
                                     systemDevice.functionManager.DisplayComplexDialogBoxNoBorder(
@@ -506,7 +506,7 @@ namespace Nano3SystemServices.Common
         private void DisplayOkSafetyDialog(out object[] resultDialogBox)
         {
             resultDialogBox =
-                (object[])systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("CommandDisconnectOKSafetyDialogBox");
+                systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("CommandDisconnectOKSafetyDialogBox");
         }
 
         /// <summary>
@@ -517,14 +517,11 @@ namespace Nano3SystemServices.Common
         private uint ReadADCParameterOnline()
         {
             InitializeADCValue();
-            ushort datalength = 0x0001;
             string writereq_local = "ReadADCParameter";
-            byte[] address = BitConverter.GetBytes(datalength);
-            Array.Reverse(address);
             uint adcValue = 0;
             // The register address comes from the model's mbAddress attribute; a boxed value that
             // is not a ushort makes this cast throw.
-            ushort mbAddress = (ushort)(ADCParam.GetAttribute("mbAddress")).AsObject();
+            ushort mbAddress = (ushort)ADCParam.GetAttribute("mbAddress").AsObject();
             systemDevice.protocolsManager.LockProtocol();
             try
             {
@@ -554,8 +551,8 @@ namespace Nano3SystemServices.Common
         /// </summary>
         public int ConvertToInt(byte[] inTwoBytePassword)
         {
-            int b = (int)inTwoBytePassword[0];
-            int a = (int)inTwoBytePassword[1];
+            int b = inTwoBytePassword[0];
+            int a = inTwoBytePassword[1];
             b = b << 8;
             int result = b + a;
             return result;
@@ -572,7 +569,7 @@ namespace Nano3SystemServices.Common
             // big-endian {0x00, 0x01}, which is the value written to ADC (1 = Yes).
             byte[] address = BitConverter.GetBytes(datalength);
             Array.Reverse(address);
-            ushort mbAddress = (ushort)(ADCParam.GetAttribute("mbAddress")).AsObject();
+            ushort mbAddress = (ushort)ADCParam.GetAttribute("mbAddress").AsObject();
             systemDevice.protocolsManager.LockProtocol();
             try
             {
@@ -602,7 +599,7 @@ namespace Nano3SystemServices.Common
             string writereq_local = "WriteCMIParameter";
             // The big-endian word 0x0002 is written to CMI.
             byte[] address = new byte[2] { 0,2 };
-            ushort mbAddress = (ushort)(CMIParam.GetAttribute("mbAddress")).AsObject();
+            ushort mbAddress = (ushort)CMIParam.GetAttribute("mbAddress").AsObject();
 
             IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
             communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, address,
@@ -622,8 +619,8 @@ namespace Nano3SystemServices.Common
             string message = "";
             if (systemDevice.IsInSynchroMode)
             {
-                    if((bool)notReadyForGatingRequest_FastStop.AsBoolean() 
-                   || (bool)notReadyForGatingRequest_DisableVolta.AsBoolean())
+                    if(notReadyForGatingRequest_FastStop.AsBoolean() 
+                   || notReadyForGatingRequest_DisableVolta.AsBoolean())
                 {
                     serviceAutorization = ServiceResult.Denied;
                     

@@ -17,7 +17,7 @@ namespace Nano3SystemServices.Connect
         #endregion
 
 
-        public ReadParamFromDevice(IDeviceBrick serviceOwner) : base(SERVICE_ID, (IServiceOwner)serviceOwner)
+        public ReadParamFromDevice(IDeviceBrick serviceOwner) : base(SERVICE_ID, serviceOwner)
         {
 
         }

@@ -146,8 +146,7 @@ namespace Nano3SystemServices.Connect
 
 
 				//launch device refresh configuration with execution evaluation
-				object executionResults = currentDevice.ExecuteSynchronousDeviceService(serviceId);
-				object[] parsedResults = (object[])executionResults;
+				object[] parsedResults = currentDevice.ExecuteSynchronousDeviceService(serviceId);
 
 				if (parsedResults != null && parsedResults.Length > 0)
 				{

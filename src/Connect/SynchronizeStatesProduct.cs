@@ -27,7 +27,7 @@ namespace Nano3SystemServices.Connect
 
         #region Constructor
 
-        public SynchronizeStatesProduct(IDeviceBrick serviceOwner) : base(SERVICE_ID, (IServiceOwner)serviceOwner)
+        public SynchronizeStatesProduct(IDeviceBrick serviceOwner) : base(SERVICE_ID, serviceOwner)
         {
             this.systemDevice = serviceOwner;
         }

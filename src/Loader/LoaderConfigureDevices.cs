@@ -42,7 +42,7 @@ namespace Nano3SystemServices.Loader
 		/// </summary>
 		/// <param name="serviceOwner">The service owner.</param>
 		public  LoaderConfigureDevices(IArchitectureElement serviceOwner)
-			: base("LoaderConfigureDevices", (IDeviceBrick)serviceOwner)
+			: base("LoaderConfigureDevices", serviceOwner)
 		{
 			systemDevice = (IDeviceBrick)serviceOwner;
 		}
@@ -72,7 +72,7 @@ namespace Nano3SystemServices.Loader
 				break;
 			}
 				IModel deviceConfigurationModel = device.ParametersManager.GetModel("DeviceParameters");
-				IPs3ParametersManagerPort deviceParametersManager = ((DeviceBrick)device).ParametersManager as IPs3ParametersManagerPort;
+				IPs3ParametersManagerPort deviceParametersManager = device.ParametersManager as IPs3ParametersManagerPort;
 				// Consistency is turned off before the first file is written and back on after
 				// the last, or after a file that fails.
 				deviceParametersManager.DisableConsistency();

@@ -53,7 +53,7 @@ namespace Nano3SystemServices.Loader
         private const string Is_Standard_Path = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|ATB#Drive_IsStandardMode";
 
         public LoaderSetTopology(IArchitectureElement serviceOwner)
-   : base("LoaderSetTopology", (IServiceOwner)serviceOwner)
+   : base("LoaderSetTopology", serviceOwner)
         {
             // The owner must implement IDeviceBrick or this cast throws. The null check in
             // SetExpertModeForConversion cannot be reached after it.
@@ -109,7 +109,6 @@ namespace Nano3SystemServices.Loader
                     
                     IAttribute widthAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[8]);
                     widthAttribute.ChangeFromString(this, ushortData[8].ToString());
-                    var width = widthAttribute.AsString();
                 }
                 finally
                 {

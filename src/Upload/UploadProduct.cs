@@ -57,8 +57,7 @@ namespace Nano3SystemServices.Upload
             tranferSuceeded = false;
             if (driveDevice.SynchronousServiceExists(serviceId) && driveDevice.InitSynchronousDeviceService(serviceId, null))
             {
-                object serviceResult = driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
-                object[] transferResults = (object[])serviceResult;
+                object[] transferResults = driveDevice.ExecuteSynchronousDeviceService(serviceId, null);
                 if (transferResults != null && transferResults.Length > 0)
                     tranferSuceeded = (bool)transferResults[0];
             }
