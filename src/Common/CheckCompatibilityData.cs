@@ -126,9 +126,9 @@ namespace Nano3SystemServices.Common
 
 			// The path ends in "Drive_" + dataId, so "VGP" reads ATB#Drive_VGP. A value that does
 			// not convert gives 0.
-			IAttribute cod = topologyPM.GetAttribute(PATH_PREFIX + dataId);
+			IAttribute dataAttribute = topologyPM.GetAttribute(PATH_PREFIX + dataId);
 
-			string valueString = cod.AsString();
+			string valueString = dataAttribute.AsString();
 
 			bool isOk = uInt16AttributeForConversion.ChangeFromString(null, valueString);
 

@@ -44,7 +44,7 @@ namespace Nano3SystemServices.Common
 		/// </summary>
 		private const string SERVICE_ID = "CheckOperationAllowed";
 		/// <summary>
-		/// The t code id par
+		/// Request name of the LFT read and the factory-settings write.
 		/// </summary>
 		private const string ACTION_ID = "DriveFaultStatus";
 
@@ -122,7 +122,7 @@ namespace Nano3SystemServices.Common
 			// Result stays false on every path except a successful connection, where it carries
 			// the outcome of the selected check.
 			object[] Result = new object[] { false };
-			bool DeviceIndependent = false; 
+			bool isOperationAllowed = false; 
 			// arguments[0] must be the operation name string; names other than Download, Upload
 			// and Connect are refused.
 			string selectedOperation = (string)arguments[0];
@@ -147,12 +147,12 @@ namespace Nano3SystemServices.Common
 								// Download is checked for faults first, then refused if the motor
 								// runs or current is injected, so the user may answer the fault
 								// dialog and still be refused.
-								DeviceIndependent = CheckDriveInFault(selectedOperation);
-								if (DeviceIndependent
+								isOperationAllowed = CheckDriveInFault(selectedOperation);
+								if (isOperationAllowed
 									&&(isMotorRunning || this.isCurrentInjected))
 								{
 									kernel.ServicesManager.NotifyError(ErrorLevel.Fatal, Properties.Resources.ERROR_DOWNLOAD_ABORTED_MOTOR_RUNNING);
-									DeviceIndependent = false;
+									isOperationAllowed = false;
 								}
 								break;
 							}
@@ -161,19 +161,19 @@ namespace Nano3SystemServices.Common
 						case UPLOAD_OPERATION:
                                 case CONNECT_OPERATION:
 							{
-								DeviceIndependent = CheckDriveInFault(selectedOperation);
+								isOperationAllowed = CheckDriveInFault(selectedOperation);
 								break;
 							}
 						default:
 							{
-								DeviceIndependent = false;
+								isOperationAllowed = false;
 								break;
 							}
 					}
 					// Disconnect comes after the check, including any factory-settings write it
 					// triggered.
 					protocolsManager.Disconnect();
-					Result[0] = DeviceIndependent;
+					Result[0] = isOperationAllowed;
 				}
 					//wrong connexion
 				else
@@ -233,7 +233,7 @@ namespace Nano3SystemServices.Common
 		{
 			//	Mask of Drive current for fault detection
 			uint maskMotorStatus = 4;
-			uint maskDefinitiveFault = 8;
+			uint maskCurrentInjected = 8;
 			uint maskError = 32;
 
 			uint driveStatus = 0;
@@ -265,7 +265,7 @@ namespace Nano3SystemServices.Common
 						// injected. The status must be boxed as uint or the unboxing throws.
 						driveStatus = (uint)resultContent[0];
 						this.isMotorRunning = GetBoolean(maskMotorStatus, driveStatus);
-						this.isCurrentInjected = GetBoolean(maskDefinitiveFault, driveStatus);
+						this.isCurrentInjected = GetBoolean(maskCurrentInjected, driveStatus);
 						this.isDriveInFault = GetBoolean(maskError, driveStatus);
 
 						returnValue = true;
@@ -340,15 +340,15 @@ namespace Nano3SystemServices.Common
 		/// <summary>
 		/// Convert into int.
 		/// </summary>
-		/// <param name="intToByte">The int to byte.</param>
+		/// <param name="twoBytes">The big-endian bytes.</param>
 		/// <returns>converted value</returns>
-		public int ConvertToInt(byte[] intToByte)
+		public int ConvertToInt(byte[] twoBytes)
 		{
 			int result;
 			// Needs at least two bytes; further bytes are ignored. Example: {0x12, 0x34} gives
 			// 0x1234 = 4660.
-			int valueFirstByte = intToByte[0];
-			int valueSecondByte = intToByte[1];
+			int valueFirstByte = twoBytes[0];
+			int valueSecondByte = twoBytes[1];
 			valueFirstByte <<= 8;
 			result = valueFirstByte + valueSecondByte;
 			return result;

@@ -41,18 +41,18 @@ namespace Nano3SystemServices.Common
             Continuous
         }
         /// <summary>
-        /// Exact path of the of the InactiveCommandInFirmwareInCompatibleMode attribute.
+        /// Exact path of the InactiveCommandInFirmwareInCompatibleMode attribute.
         /// </summary>
         private const string InactiveCommandInFirmwareInCompatiblePath = "MDL#Environment|CFG#States|CFG#AdditionnalStates|CFG#WarningStates|PRM#InactiveCommandInFirmwareInCompatibleMode|ATB#value";
 
         /// <summary>
-        /// Exact path of the of the Is Forced Local Enabled attribute.
+        /// Exact path of the Is Forced Local Enabled attribute.
         /// </summary>
         private const string forcedLocalPath = "MDL#Environment|CFG#ATVCommandState|PRM#State_LocalForcingActive|ATB#command.state";
 
 
         /// <summary>
-        /// Exact path of the of the IS_INACTIVATE_SAFETY_DIALOG_SHOWN attribute.
+        /// Exact path of the IS_INACTIVATE_SAFETY_DIALOG_SHOWN attribute.
         /// </summary>
         private const string IS_INACTIVATE_SAFETY_DIALOG_SHOWN = "MDL#Environment|CFG#States|CFG#AdditionnalStates|CFG#WarningStates|PRM#IsCommandInactivateSafetyDialogShown|ATB#value";
 
@@ -72,7 +72,7 @@ namespace Nano3SystemServices.Common
         /// disconnect safety dialog has been handled, so the dialog appears at most once per
         /// connection.
         /// </summary>
-        private IAttribute isCommandInactiveSafetyDoalogShownAtt;
+        private IAttribute isCommandInactiveSafetyDialogShownAtt;
         /// <summary>
         /// isforcedLocal att
         /// </summary>
@@ -115,17 +115,17 @@ namespace Nano3SystemServices.Common
         private const string BRICK_PATH = "ATV12#DEV#Drive#DeviceModule.CD.ParameterModel";
 
         /// <summary>
-        /// Exact path of the of the TCT attribute.
+        /// Exact path of the TCT attribute.
         /// </summary>
         private const string tctAttributePath = "MDL#DeviceParameters|CFG#RAM|PRM#TCT|ATB#Value";
 
         /// <summary>
-        /// Exact path of the of the ADC parameter.
+        /// Exact path of the ADC parameter.
         /// </summary>
         private const string ADCParameterPath = "MDL#DeviceParameters|CFG#RAM|PRM#ADC";
 
         /// <summary>
-        /// Exact path of the of the HMIS attribute.
+        /// Exact path of the HMIS attribute.
         /// </summary>
         private const string hmisParameterPath = "MDL#DeviceParameters|CFG#RAM|PRM#HMIS";
         private const string CMIParameterPath = "MDL#DeviceParameters|CFG#RAM|PRM#CMI";
@@ -138,7 +138,7 @@ namespace Nano3SystemServices.Common
         private IParameter HMISParam;
         private IParameter CMIParam;
 
-        #region CheckLocalStopRequested Methods
+        #region Constructors
         /// <summary>
         /// Initializes a new instance of the <see cref="Nano3CheckIsServiceAuthorized" /> class.
         /// </summary>
@@ -258,18 +258,18 @@ namespace Nano3SystemServices.Common
         }
 
         /// <summary>
-        /// Sets the isCommandInactiveSafetyDoalogShown flag to 0, if in DisconnectFromCommandPanelService
+        /// Sets the isCommandInactiveSafetyDialogShown flag to 0, if in DisconnectFromCommandPanelService
         /// this flag is set to 1 so that safety Dialog will not be shown for next items according to current 
         /// conditions of Command In activation.
         /// </summary>
-        /// <param name="isDialogShown">Ture - shown</param>
+        /// <param name="isDialogShown">True - shown</param>
         private void SetInactivateSafetyDialogShownParam(bool isDialogShown)
         {
-            if (isCommandInactiveSafetyDoalogShownAtt == null)
+            if (isCommandInactiveSafetyDialogShownAtt == null)
             {
-                isCommandInactiveSafetyDoalogShownAtt = systemDevice.ExtraDataParametersManager.GetElement(IS_INACTIVATE_SAFETY_DIALOG_SHOWN) as IAttribute;
+                isCommandInactiveSafetyDialogShownAtt = systemDevice.ExtraDataParametersManager.GetElement(IS_INACTIVATE_SAFETY_DIALOG_SHOWN) as IAttribute;
             }
-            isCommandInactiveSafetyDoalogShownAtt.ChangeFrom(this, isDialogShown);
+            isCommandInactiveSafetyDialogShownAtt.ChangeFrom(this, isDialogShown);
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace Nano3SystemServices.Common
                         }
                     }
                     else if (adcValue != (uint)EnumADCValues.Continuous && !tctValueAtt.AsString().Equals("TRN") &&
-                             !isCommandInactiveSafetyDoalogShownAtt.AsBoolean())
+                             !isCommandInactiveSafetyDialogShownAtt.AsBoolean())
                     {
                         if (!localModeForced.AsBoolean())
                         {
@@ -453,8 +453,8 @@ namespace Nano3SystemServices.Common
                         }
                     }
                 }
-                else if(adcValue == (uint)EnumADCValues.Continuous && isCommandInactiveSafetyDoalogShownAtt!=null &&
-                    !isCommandInactiveSafetyDoalogShownAtt.AsBoolean() && localModeForced!=null && !(localModeForced.AsBoolean()))
+                else if(adcValue == (uint)EnumADCValues.Continuous && isCommandInactiveSafetyDialogShownAtt!=null &&
+                    !isCommandInactiveSafetyDialogShownAtt.AsBoolean() && localModeForced!=null && !(localModeForced.AsBoolean()))
                 {
 
                     if (HMISValueAtt != null && !HMISValueAtt.AsString().Equals("NST"))
@@ -492,8 +492,8 @@ namespace Nano3SystemServices.Common
                 }
 
                 else if (tctValueAtt != null && !tctValueAtt.AsString().Equals("TRN")
-                    && isCommandInactiveSafetyDoalogShownAtt != null &&
-                    !isCommandInactiveSafetyDoalogShownAtt.AsBoolean() && localModeForced != null && localModeForced.AsBoolean())
+                    && isCommandInactiveSafetyDialogShownAtt != null &&
+                    !isCommandInactiveSafetyDialogShownAtt.AsBoolean() && localModeForced != null && localModeForced.AsBoolean())
                 {
                     // Forced local mode only shows an OK notice; it never denies the disconnect.
                     DisplayOkSafetyDialog(out resultDisplayComplexDialogBox);
@@ -517,7 +517,7 @@ namespace Nano3SystemServices.Common
         private uint ReadADCParameterOnline()
         {
             InitializeADCValue();
-            string writereq_local = "ReadADCParameter";
+            string requestName = "ReadADCParameter";
             uint adcValue = 0;
             // The register address comes from the model's mbAddress attribute; a boxed value that
             // is not a ushort makes this cast throw.
@@ -527,7 +527,7 @@ namespace Nano3SystemServices.Common
             {
                 IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
                 object[] result = communicationPort.ExecuteCommunicationService("IocReadObject", (uint)mbAddress, (byte)0x01, (byte)0x02,
-                     (byte)0x01, (byte)0x00, writereq_local);
+                     (byte)0x01, (byte)0x00, requestName);
                 if (result != null && result.Length > 0)
                 {
                     if ((bool)result[0])
@@ -549,10 +549,10 @@ namespace Nano3SystemServices.Common
         /// Big-endian two-byte value: {0x01, 0x2C} gives 0x012C = 300. It needs at least two bytes,
         /// and bytes past the second are ignored.
         /// </summary>
-        public int ConvertToInt(byte[] inTwoBytePassword)
+        public int ConvertToInt(byte[] twoBytes)
         {
-            int b = inTwoBytePassword[0];
-            int a = inTwoBytePassword[1];
+            int b = twoBytes[0];
+            int a = twoBytes[1];
             b = b << 8;
             int result = b + a;
             return result;
@@ -563,19 +563,19 @@ namespace Nano3SystemServices.Common
 
             bool isParamWritten = false;
             InitializeADCValue();
-            ushort datalength = 0x0001;
-            string writereq_local = "WriteParameter";
+            ushort adcValue = (ushort)EnumADCValues.Yes;
+            string requestName = "WriteParameter";
             // GetBytes(1) on little-endian Windows gives {0x01, 0x00}, and reversing it gives
             // big-endian {0x00, 0x01}, which is the value written to ADC (1 = Yes).
-            byte[] address = BitConverter.GetBytes(datalength);
-            Array.Reverse(address);
+            byte[] adcData = BitConverter.GetBytes(adcValue);
+            Array.Reverse(adcData);
             ushort mbAddress = (ushort)ADCParam.GetAttribute("mbAddress").AsObject();
             systemDevice.protocolsManager.LockProtocol();
             try
             {
                 IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
-                object[] result = communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, address,
-                    (byte)0x01, (byte)0x00, writereq_local);
+                object[] result = communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, adcData,
+                    (byte)0x01, (byte)0x00, requestName);
                 if (result != null && result.Length > 0)
                 {
                     isParamWritten = (bool)result[0];                
@@ -590,20 +590,20 @@ namespace Nano3SystemServices.Common
             // The model value is set to 1 only when the device write succeeded, so the offline copy
             // keeps matching the drive after a failure.
             if (isParamWritten)
-                WriteADCParamOffline(ADCParam, datalength);
+                WriteADCParamOffline(ADCParam, adcValue);
             return isParamWritten;
         }
 
         private void SaveToEprom()
         {
-            string writereq_local = "WriteCMIParameter";
+            string requestName = "WriteCMIParameter";
             // The big-endian word 0x0002 is written to CMI.
-            byte[] address = new byte[2] { 0,2 };
+            byte[] cmiData = new byte[2] { 0,2 };
             ushort mbAddress = (ushort)CMIParam.GetAttribute("mbAddress").AsObject();
 
             IProtocolsManagerPort communicationPort = systemDevice.protocolsManager;
-            communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, address,
-                (byte)0x01, (byte)0x00, writereq_local);
+            communicationPort.ExecuteCommunicationService("IocWriteObject", (uint)mbAddress, (byte)0x01, cmiData,
+                (byte)0x01, (byte)0x00, requestName);
 
         }
 

@@ -106,14 +106,14 @@ namespace Nano3SystemServices.Connect
         /// <summary>
         /// Est ce qu'on a un booléen
         /// </summary>
-        /// <param name="var"></param>
+        /// <param name="value"></param>
         /// <returns></returns>
-        private bool IsBool(object var)
+        private bool IsBool(object value)
         {
             bool res = false;
             // Null gives false. Otherwise true only when the value's text parses as a boolean,
             // such as "True" or "false".
-            if (var != null) return bool.TryParse(var.ToString(), out res);
+            if (value != null) return bool.TryParse(value.ToString(), out res);
             return res;
         }
 

@@ -43,7 +43,7 @@ namespace Nano3SystemServices.Loader
         /// </summary>
         private const string EXPERT_MODE = "NO";
         /// <summary>
-        /// Exact path of the of the Model.
+        /// Exact path of the Model.
         /// </summary>
         private const string MODEL_PATH = "MDL#Topology|CFG#System_Temp|CFG#Drive_Temp|PRM#Drive_Identification|";
 
@@ -64,12 +64,12 @@ namespace Nano3SystemServices.Loader
         {
             if (systemDevice != null)
             {
-                var extraIsStdAttribute = systemDevice.ParametersManager.GetAttribute(Is_Standard_Path);
-                if (extraIsStdAttribute != null)
+                var isStandardAttribute = systemDevice.ParametersManager.GetAttribute(Is_Standard_Path);
+                if (isStandardAttribute != null)
                 {
                     // Sets the standard-mode attribute to "NO" before conversion, which makes
                     // UploadProduct choose the full upload service.
-                    extraIsStdAttribute.ChangeFrom(this, EXPERT_MODE);
+                    isStandardAttribute.ChangeFrom(this, EXPERT_MODE);
                 }
             }
         }
@@ -84,8 +84,8 @@ namespace Nano3SystemServices.Loader
             this.SetExpertModeForConversion();
             // A missing or non-DeviceStructure first argument skips the conversion but still
             // returns true. An empty arguments array throws.
-            var p_DeviceStructure = arguments[0] as DeviceStructure;
-            if (p_DeviceStructure != null)
+            var deviceStructure = arguments[0] as DeviceStructure;
+            if (deviceStructure != null)
             {
 
                 string currentUCAttrFullName = "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentUC";
@@ -97,7 +97,7 @@ namespace Nano3SystemServices.Loader
                 try
                 {
                     //Convert the Compatibility data
-                    var compatData = HexaTool.HexaStringToByteArray(p_DeviceStructure.CompatibilityData);
+                    var compatData = HexaTool.HexaStringToByteArray(deviceStructure.CompatibilityData);
                     // Needs at least 20 bytes of compatibility data, or parseCompatData throws
                     // IndexOutOfRangeException.
                     var ushortData = parseCompatData(compatData);
@@ -107,8 +107,8 @@ namespace Nano3SystemServices.Loader
                         compatAttribute.ChangeFromString(this, ushortData[i].ToString());
                     }
                     
-                    IAttribute widthAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[8]);
-                    widthAttribute.ChangeFromString(this, ushortData[8].ToString());
+                    IAttribute vgpAttribute = systemDevice.ParametersManager.GetAttribute(_CompatAttributes[8]);
+                    vgpAttribute.ChangeFromString(this, ushortData[8].ToString());
                 }
                 finally
                 {
